@@ -97,13 +97,20 @@ namespace Valrolio
 
         private void zipFiles(string bundlePath, string systemInfo)
         {
-            string[] logFiles = Directory.Exists(Log.LogFolder)
-                ? Directory.GetFiles(Log.LogFolder, "*", SearchOption.AllDirectories).Where(isRecentEnough).ToArray()
-                : new string[0];
+            // Each file to add with its name in the zip: the logs under logs/, the manifest at the top.
+            var files = (Directory.Exists(Log.LogFolder)
+                    ? Directory.GetFiles(Log.LogFolder, "*", SearchOption.AllDirectories).Where(isRecentEnough)
+                    : Enumerable.Empty<string>())
+                .Select(logFile => (FilePath: logFile, EntryName: LOGS_ZIP_FOLDER +
+                    logFile.Substring(Log.LogFolder.Length + 1).Replace(Path.DirectorySeparatorChar, '/')))
+                .ToList();
             string manifestPath = Path.Combine(mUtility.AgentInstallFolder, Constants.PCOIP_MANIFEST_NAME);
-            bool hasManifest = File.Exists(manifestPath);
+            if (File.Exists(manifestPath))
+            {
+                files.Add((manifestPath, Constants.PCOIP_MANIFEST_NAME));
+            }
 
-            long totalFileCount = 1 + logFiles.Length + (hasManifest ? 1 : 0);
+            long totalFileCount = 1 + files.Count;
             long successCount = 0;
 
             Log.Info("Writing " + totalFileCount + " files to " + bundlePath);
@@ -117,19 +124,9 @@ namespace Valrolio
                 }
                 mProgress.UpdateFileZippingStatus(++successCount, totalFileCount);
 
-                foreach (string logFile in logFiles)
+                foreach (var file in files)
                 {
-                    string entryName = LOGS_ZIP_FOLDER + logFile.Substring(Log.LogFolder.Length + 1).Replace(Path.DirectorySeparatorChar, '/');
-                    if (addFile(archive, logFile, entryName))
-                    {
-                        successCount++;
-                    }
-                    mProgress.UpdateFileZippingStatus(successCount, totalFileCount);
-                }
-
-                if (hasManifest)
-                {
-                    if (addFile(archive, manifestPath, Constants.PCOIP_MANIFEST_NAME))
+                    if (addFile(archive, file.FilePath, file.EntryName))
                     {
                         successCount++;
                     }
