@@ -68,6 +68,7 @@ namespace Valrolio
                 // thread ends normally.
                 Thread.ResetAbort();
                 Log.Error("Thread terminated, likely due to a timeout running " + processDescription);
+                ExeProcess.Dispose();
 
                 // Return without setting ExeReturnCode so that the caller sees the initial error
                 return;
@@ -76,12 +77,14 @@ namespace Valrolio
             {
                 // This was not tested but is unlikely to be a common occurrence
                 ErrorMessage = "OS error while executing " + processDescription;
+                ExeProcess.Dispose();
                 return;
             }
 
             ExeReturnCode = ExeProcess.ExitCode;
             ExeStdOut = stdOutput.ToString();
             ExeStdErr = errorText;
+            ExeProcess.Dispose();
         }
 
         /// <summary>
@@ -109,6 +112,8 @@ namespace Valrolio
                 t.Abort();
                 return false;
             }
+            // Closed only when the worker has signalled; after a timeout it still calls Set.
+            waitHandle.Dispose();
             return true;
         }
 

@@ -198,9 +198,8 @@ namespace Valrolio
                 throw new System.ComponentModel.Win32Exception(result);
             }
 
-            // Decodes only lpcbData bytes as UTF-16, so a stored terminating null stays in the
-            // result.
-            return Encoding.Unicode.GetString(buf, 0, lpcbData);
+            // Decodes only lpcbData bytes as UTF-16 and drops the stored terminating null.
+            return Encoding.Unicode.GetString(buf, 0, lpcbData).TrimEnd('\0');
         }
 
         //
@@ -217,9 +216,11 @@ namespace Valrolio
                 EventLog.CreateEventSource(sSource, "Application");
             }
 
-            EventLog log = new EventLog();
-            log.Source = sSource;
-            log.WriteEntry(msg);
+            using (EventLog log = new EventLog())
+            {
+                log.Source = sSource;
+                log.WriteEntry(msg);
+            }
         }
 
         internal static string AgentInstallFolder
