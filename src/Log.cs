@@ -17,9 +17,9 @@ namespace Valrolio
         /// </summary>
         private static bool mQuietMode = false;
 
-        public static void SetQuietMode(bool v)
+        public static void SetQuietMode(bool quietMode)
         {
-            mQuietMode = v;
+            mQuietMode = quietMode;
         }
 
         static Log()
