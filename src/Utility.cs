@@ -142,7 +142,7 @@ namespace Valrolio
 
         public static string ValrolioDataFolder
         {
-            get { return Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + Path.DirectorySeparatorChar + "Valrolio"; }
+            get { return Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + Path.DirectorySeparatorChar + Constants.VALROLIO; }
         }
 
         public static string ApplicationLogFolder
@@ -152,7 +152,7 @@ namespace Valrolio
 
         public static string ApplicationDataFolder
         {
-            get { return ValrolioDataFolder + Path.DirectorySeparatorChar + "PCoIPAgent"; }
+            get { return ValrolioDataFolder + Path.DirectorySeparatorChar + Constants.PCOIP_AGENT_LOGDIR; }
         }
 
         public const Int32 KEY_READ = 0x20019;
@@ -244,8 +244,8 @@ namespace Valrolio
                 {
                     // The above config value is not read on agent init, only service init
                     agentInstallPath = GetProgramFilesPath()  + Path.DirectorySeparatorChar + 
-                        "Valrolio" + Path.DirectorySeparatorChar + 
-                        "PCoIP Agent";
+                        Constants.VALROLIO + Path.DirectorySeparatorChar + 
+                        Constants.PCOIP_AGENT;
                 }				
 
                 return agentInstallPath;
@@ -256,7 +256,7 @@ namespace Valrolio
         {
             // GetTempPath already ends in a separator, so the result contains a doubled separator;
             // Windows path handling accepts it.
-            get { return Path.GetTempPath() + Path.DirectorySeparatorChar + "Valrolio" + Path.DirectorySeparatorChar + "PCoIP Agent"; }
+            get { return Path.GetTempPath() + Path.DirectorySeparatorChar + Constants.VALROLIO + Path.DirectorySeparatorChar + Constants.PCOIP_AGENT; }
         }
 
         // Used by the client to determine which data types to assume by default
