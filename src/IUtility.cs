@@ -3,11 +3,11 @@ using Microsoft.Win32;
 namespace Valrolio
 {
     // Utility class containing functionality shared by both the Agent and Client support tools
+    /// <summary>
+    /// Shared path and process queries, implemented by UtilityImpl.
+    /// </summary>
     public interface IUtility
     {
-        /// <summary>
-        /// Shared path and process queries, implemented by UtilityImpl.
-        /// </summary>
         string AgentInstallFolder { get; }
         string AgentTempFolder { get; }
         string ApplicationDataFolder { get; }
